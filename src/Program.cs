@@ -111,9 +111,8 @@ namespace ConsoleApplication5
                             SPContentDatabaseCollection collContentDBs = webapp.ContentDatabases;
                             foreach (SPContentDatabase db in collContentDBs)
                             {
-                                // Each content database overwrites the last one, so only the last
-                                // database in the collection is reported.
-                                adminDbName = db.Name.ToString()+" ;";
+                                // Each content database is appended, so all of them are reported.
+                                adminDbName += db.Name.ToString()+" ;";
                                 adminDbServerName = db.Server.ToString();
                             }
                         }
@@ -606,9 +605,6 @@ namespace ConsoleApplication5
                                     isSearch = true;
                                     break;
                                 case "Windows SharePoint Services Help Search":
-                                    // isHelpService is never reset, so Help Search is listed only
-                                    // for the first server that has it, counting from the last
-                                    // server index down.
                                     if (!isHelpService)
                                         tempArrayOfServices[6] = ServicesOnServers[i - 1, j] + "<br>";
                                     isHelpService = true;
@@ -643,8 +639,9 @@ namespace ConsoleApplication5
                     sw.WriteLine("</td>");
                     sw.WriteLine("</tr>");
 
-                    // Resetting this per server lets each server show its own search entry.
+                    // Resetting these per server lets each server show its own search entries.
                     isSearch = false;
+                    isHelpService = false;
                 }
             }
             sw.WriteLine("</table>");
