@@ -53,10 +53,8 @@ namespace ConsoleApplication5
         public void farmConfig()
         {
             RegistryKey regKey;
-            // CreateSubKey opens the key, or creates it if it is missing, and needs write access
-            // to HKLM. That is why the DSN null check below is the real test for an installed
-            // farm.
-            regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Shared Tools\\Web Server Extensions\\12.0\\Secure\\configdb");
+            // OpenSubKey opens the key read-only and gives null where SharePoint is not installed.
+            regKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Shared Tools\\Web Server Extensions\\12.0\\Secure\\configdb");
 
             if (regKey == null)
             {

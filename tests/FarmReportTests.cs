@@ -14,6 +14,7 @@ namespace ConsoleApplication5.Tests
     {
         public const string Dsn = "Data Source=SQL01;Initial Catalog=SharePoint_Config;Integrated Security=True";
         public string Console, Report;
+        public bool KeyLeft;
 
         internal static string Setting(string key)
         {
@@ -26,9 +27,11 @@ namespace ConsoleApplication5.Tests
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
             string key = Path.Combine(dir, "registry", "LocalMachine", "software", "microsoft", "shared tools", "web server extensions", "12.0", "secure", "configdb");
-            Directory.CreateDirectory(key);
             if (dsn != null)
+            {
+                Directory.CreateDirectory(key);
                 new XElement("values", new XElement("value", new XAttribute("name", "DSN"), new XAttribute("type", "string"), dsn)).Save(Path.Combine(key, "values.xml"));
+            }
             farm.Save(Path.Combine(dir, "farm.xml"));
 
             var start = new ProcessStartInfo("mono", Setting("Exe")) { WorkingDirectory = dir, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -42,6 +45,7 @@ namespace ConsoleApplication5.Tests
                 process.WaitForExit();
             }
             Report = File.ReadAllText(Path.Combine(dir, "SPSFarmReport.html"));
+            KeyLeft = Directory.Exists(key);
             Directory.Delete(dir, true);
         }
 
@@ -155,6 +159,7 @@ namespace ConsoleApplication5.Tests
             FarmRun run = new FarmRun(new XDocument(new XElement("Farm")), null);
             Assert.Equal("You will need to run this program on a server where SharePoint is installed.\n", run.Console);
             Assert.Equal("", run.Report);
+            Assert.False(run.KeyLeft);
         }
     }
 }
