@@ -37,8 +37,8 @@ namespace ConsoleApplication5
         public string[,] ContentDBs;
         public string[,] ContentDBSitesNum;
         public int count, Servernum, tempCount, SSPnum, WebAppnum, ContentDBcount,ServicesCount;
-        private XmlNode SSPEnumerator, root, childNodeasCurrent, childNode;
-        private XmlAttributeCollection nodes, childNodesAttributeCollection;
+        private XmlNode currentNode, root, sspRoot, childNode;
+        private XmlAttributeCollection sspAttributes, childNodesAttributeCollection;
         private System.Collections.IEnumerator ienum, ienum2;
         public XmlDocument xDoc = new XmlDocument();
         public XmlDocument xDoc2 = new XmlDocument();
@@ -286,9 +286,9 @@ namespace ConsoleApplication5
                     // against each web application, and writeSSPInf compares it here to link the
                     // two.
                     SSPDetails[count, 0] = count.ToString();
-                    SSPEnumerator = (XmlNode)ienum.Current;
-                    nodes = SSPEnumerator.Attributes;
-                    foreach (XmlAttribute attrib in nodes)
+                    currentNode = (XmlNode)ienum.Current;
+                    sspAttributes = currentNode.Attributes;
+                    foreach (XmlAttribute attrib in sspAttributes)
                     {
                         if (attrib.Name.ToString().Trim().ToLower() == "name")
                             SSPDetails[count, 4] = attrib.Value.ToString();
@@ -299,9 +299,9 @@ namespace ConsoleApplication5
 
                     // The SSP element is reloaded as its own document so that its direct children
                     // can be walked without touching the outer enumerator on xDoc.
-                    xDoc2.LoadXml(SSPEnumerator.OuterXml);
-                    childNodeasCurrent = xDoc2.DocumentElement;
-                    ienum2 = childNodeasCurrent.GetEnumerator();
+                    xDoc2.LoadXml(currentNode.OuterXml);
+                    sspRoot = xDoc2.DocumentElement;
+                    ienum2 = sspRoot.GetEnumerator();
 
                     while (ienum2.MoveNext())
                     {
@@ -460,8 +460,8 @@ namespace ConsoleApplication5
 
                             while (ienum.MoveNext())
                             {
-                                SSPEnumerator = (XmlNode)ienum.Current;
-                                this.childNodesAttributeCollection = SSPEnumerator.Attributes;
+                                currentNode = (XmlNode)ienum.Current;
+                                this.childNodesAttributeCollection = currentNode.Attributes;
                                 foreach (XmlAttribute cTemp in childNodesAttributeCollection)
                                 {
                                     if (cTemp.Name.ToString().Trim().ToLower() == "name")
