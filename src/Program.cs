@@ -152,8 +152,7 @@ namespace ConsoleApplication5
 
                     #region Build version of servers (if required)
 
-                    SPPersistedUpgradableObject pupgobj = (SPPersistedUpgradableObject)srvr;
-                    object versionCollection = pupgobj.GetType().GetProperties().GetValue(12);
+                    object versionCollection = srvr.GetType().GetProperties().GetValue(12);
 
                     #endregion
 
@@ -307,8 +306,7 @@ namespace ConsoleApplication5
                     {
                         // The type flags are reset for every child element, so an attribute only
                         // counts when it sits on the same element as its "type" attribute.
-                        isDefaultSSP = false;
-                        isWSSServiceDB = isSearchDB = isDefaultSSP;
+                        isDefaultSSP = isWSSServiceDB = isSearchDB = false;
                         childNode = (XmlNode)ienum2.Current;
                         this.childNodesAttributeCollection = childNode.Attributes;
                         foreach (XmlAttribute cTemp in childNodesAttributeCollection)
