@@ -224,7 +224,7 @@ namespace ConsoleApplication5
 
         private void Process_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            // The completion banner ststadm prints after the XML would make LoadXml fail, so it is
+            // The completion banner stsadm prints after the XML would make LoadXml fail, so it is
             // dropped here. All other lines are joined without newlines into a single XML string.
             if (e.Data == "Operation completed successfully.") return;
             sspOutputText = sspOutputText + e.Data;
@@ -427,7 +427,7 @@ namespace ConsoleApplication5
                         WebAppDetails[count, 7] = webapp.ApplicationPool.Username;
                         #endregion
 
-                        #region couting content DBs and site collections and populating details
+                        #region counting content DBs and site collections and populating details
                         WebAppDetails[count, 3] = webapp.ContentDatabases.Count.ToString();
                         ContentDBcount = webapp.ContentDatabases.Count;
                         SPContentDatabaseCollection collContentDBs = webapp.ContentDatabases;
@@ -663,7 +663,7 @@ namespace ConsoleApplication5
                 sw.WriteLine("\t\t<th class=\"style4\">Associated Web Apps</th>");
                 sw.WriteLine("\t</tr>");
                 
-                // Walking down from the top row puts SSPs in the order ststadm listed them.
+                // Walking down from the top row puts SSPs in the order stsadm listed them.
                 for (int i = SSPnum - 1; i >= 0; i--)
                 {
                     sw.WriteLine("\t<tr>");
